@@ -1,0 +1,13 @@
+namespace FlipTwelve.Engine.Cards;
+
+/// <summary>
+/// Colours only; a Card holds its value and no colour.
+/// </summary>
+public enum CardColor
+{
+    Blue,
+    Cyan,
+    Green,
+    Yellow,
+    Red,
+}
