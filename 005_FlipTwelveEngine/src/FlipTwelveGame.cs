@@ -83,9 +83,9 @@ public sealed class FlipTwelveGame
             RoundNumber: RoundNumber,
             DrawPileCount: _drawPile.Count,
             DiscardPileCount: _discardPile.Count,
-            TopOfDiscardPile: _discardPile.Count > 0 ? _discardPile[^1].Value : null,
-            CardInHand: isActor ? _cardInHand!.Value.Value : null,
-            CardInHandCameFromDiscardPile: isActor && _handCameFromDiscardPile,
+            TopDiscardValue: _discardPile.Count > 0 ? _discardPile[^1].Value : null,
+            MyDrawnCardValue: isActor ? _cardInHand!.Value.Value : null,
+            MyDrawnCardCameFromDiscardPile: isActor && _handCameFromDiscardPile,
             Players: _players.Select(ToPlayerView).ToList());
     }
 
@@ -761,7 +761,7 @@ public sealed class FlipTwelveGame
         IsHost: seat == 0,
         HasRevealedAll: player.HasRevealedAll,
         HasLeft: player.HasLeft,
-        Slots: player.Slots
+        Grid: player.Slots
             .Select(slot => new SlotView(slot.IsFaceUp ? slot.Points : null, slot.State))
             .ToList());
 }

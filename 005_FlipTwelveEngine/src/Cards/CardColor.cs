@@ -6,7 +6,7 @@ namespace FlipTwelve.Engine.Cards;
 public enum CardColor
 {
     Blue,
-    Cyan,
+    LightBlue,
     Green,
     Yellow,
     Red,

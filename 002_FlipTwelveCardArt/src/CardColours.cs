@@ -1,0 +1,4 @@
+namespace FlipTwelve.CardArt;
+
+/// <summary>Vorderfläche und Musterfarbe einer Kartenfarbe.</summary>
+public sealed record CardColours(string Face, string Pattern);
