@@ -299,7 +299,7 @@ public sealed partial class LobbyViewModel : ObservableObject
     {
         UpdatePlayers(response.View.Players, response.Presence);
         // Raised on every response past the lobby phase, not only the first one.
-        if (response.View.Phase != Engine.State.GamePhase.Lobby)
+        if (response.View.Phase != Engine.State.GamePhase.WaitingForPlayers)
         {
             GameStarted?.Invoke();
         }

@@ -44,7 +44,7 @@ public static class GameServer
         {
             if (tables.Find(code, http) is not var (table, playerId))
                 return UnknownSeat();
-            var index = http.ContentLength > 0 ? (await http.ReadFromJsonAsync<GridIndexRequest>())?.GridIndex ?? -1 : -1;
+            var index = http.HasJsonContentType() ? (await http.ReadFromJsonAsync<GridIndexRequest>())?.GridIndex ?? -1 : -1;
             Func<FlipTwelveGame, ActionResult>? move = action switch
             {
                 "start" => game => game.StartGame(playerId),
@@ -163,7 +163,7 @@ internal sealed class Tables(IHubContext<GameHub> hub)
 
     /// <summary>Sends every seated player their own view after an accepted action.</summary>
     public Task PushAsync(Table table, IReadOnlyList<GameEvent> events) =>
-        Task.WhenAll(table.Game.ViewFor(string.Empty).Players.Select(player =>
+        Task.WhenAll(table.Game.ViewFor(string.Empty).Players.Where(player => !player.HasLeft).Select(player =>
             hub.Clients.Group(GameHub.Group(table, player.Id)).SendAsync("Updated", table.Response(player.Id, events))));
 
     public Task PushPresenceAsync(Table table, string playerId, bool isOnline) =>
