@@ -42,7 +42,7 @@ public partial class GamePage : ContentPage
         // Opponents
         var opponentsLayout = new HorizontalStackLayout { Spacing = 14 };
         opponentsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Opponents"));
-        BindableLayout.SetItemTemplate(opponentsLayout, new DataTemplate(new OpponentBoardTemplate { root = this }.LoadDataTemplate));
+        BindableLayout.SetItemTemplate(opponentsLayout, CreatePlayerBoardTemplate());
 
         var opponentsScroll = new ScrollView
         {
@@ -138,7 +138,7 @@ public partial class GamePage : ContentPage
             WidthRequest = 300,
             HorizontalOptions = LayoutOptions.Center,
             ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical) { Span = 4 },
-            ItemTemplate = new DataTemplate(new SlotTemplate { root = this }.LoadDataTemplate)
+            ItemTemplate = new DataTemplate(CreateSlotView)
         };
         slotsView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("MyBoard.Slots"));
         boardLayout.Children.Add(slotsView);

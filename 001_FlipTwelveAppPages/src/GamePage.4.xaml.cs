@@ -52,4 +52,32 @@ public partial class GamePage : ContentPage
 
         return board;
     });
+
+    // One slot: an outline once cleared, the card image while it holds one; the tap reaches the
+    // game view model for my own slots only.
+    private View CreateSlotView()
+    {
+        var slot = new Grid { Margin = new Thickness(1), HeightRequest = 46 };
+
+        var outline = new Border
+        {
+            StrokeThickness = 1,
+            Stroke = new SolidColorBrush(Color.FromArgb("#33FFFFFF")),
+            BackgroundColor = Colors.Transparent,
+            StrokeShape = new Microsoft.Maui.Controls.Shapes.RoundRectangle { CornerRadius = new CornerRadius(3) }
+        };
+        outline.SetBinding(VisualElement.IsVisibleProperty, nameof(SlotViewModel.IsCleared));
+        slot.Children.Add(outline);
+
+        var image = new Image { Aspect = Aspect.AspectFit };
+        image.SetBinding(Image.SourceProperty, nameof(SlotViewModel.ImageSource));
+        image.SetBinding(VisualElement.IsVisibleProperty, nameof(SlotViewModel.HasCard));
+        slot.Children.Add(image);
+
+        var tap = new TapGestureRecognizer();
+        tap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(SlotViewModel.TapCommand));
+        slot.GestureRecognizers.Add(tap);
+
+        return slot;
+    }
 }
