@@ -85,7 +85,7 @@ public sealed class HeadlessHost
                 text.Append(indent).AppendLine($"[{Target(value => entry.Text = value)}] Eingabe ({entry.Placeholder}): {entry.Text}");
                 break;
             case Button button:
-                text.Append(indent).AppendLine($"[{Target(_ => Run(button.Command, button.CommandParameter))}] <{button.Text}>"
+                text.Append(indent).AppendLine($"[{Target(_ => Run(button.IsEnabled ? button.Command : null, button.CommandParameter))}] <{button.Text}>"
                     + (button.IsEnabled ? string.Empty : " (gesperrt)"));
                 break;
             case Image image:

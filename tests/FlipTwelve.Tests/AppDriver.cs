@@ -10,6 +10,7 @@ namespace FlipTwelve.Tests;
 public sealed class AppDriver
 {
     private static readonly object Gate = new();
+    private static AppDriver? _current;
 
     private AppDriver(HeadlessHost host, string folder) => (Host, Folder) = (host, folder);
 
@@ -29,8 +30,10 @@ public sealed class AppDriver
         prepare?.Invoke(folder);
         lock (Gate)
         {
+            // One app at a time: the one before stops hearing the server, so it cannot steer Shell.Current.
+            _current?.Gateway.DisconnectAsync().Wait();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-            return new AppDriver(HeadlessHost.Start(), folder);
+            return _current = new AppDriver(HeadlessHost.Start(), folder);
         }
     }
 
@@ -62,6 +65,20 @@ public sealed class AppDriver
     public void TapDrawPile() => Host.Tap(TapAreas()[^14]);
 
     public void TapDiscardPile() => Host.Tap(TapAreas()[^13]);
+
+    /// <summary>The image shown under a tap area.</summary>
+    public string ImageAt(int tapArea)
+    {
+        var lines = Host.Show().Split('\n');
+        return lines[Array.FindIndex(lines, line => line.Contains($"[{tapArea}] antippen:")) + 1].Trim();
+    }
+
+    public static void Eventually(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            Thread.Sleep(100);
+        Assert.True(condition());
+    }
 
     /// <summary>Types name and code into the lobby and creates or joins.</summary>
     public string Enter(string name, string code, bool create = true)
