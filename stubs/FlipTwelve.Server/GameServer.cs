@@ -142,11 +142,7 @@ internal sealed class Tables(IHubContext<GameHub> hub)
         lock (table)
             result = table.Game.AddPlayer(playerId, name.Trim());
         if (!result.Success)
-        {
-            if (table.Game.ViewFor(string.Empty).Players.Count == 0)
-                ByCode.TryRemove(table.Code, out _);
             return GameServer.Refused(result.Error!.Value);
-        }
         var token = Guid.NewGuid().ToString("N");
         ByToken[token] = (table, playerId);
         _ = PushAsync(table, result.Events);
