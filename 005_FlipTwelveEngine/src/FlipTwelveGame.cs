@@ -558,6 +558,9 @@ public sealed class FlipTwelveGame
         var trigger = _finalTurnTriggeredBy;
         if (trigger is null)
             return null;
+        // A trigger who has left the game is not scored, so there is nothing to double.
+        if (!points.ContainsKey(trigger))
+            return null;
 
         var triggerPoints = points[trigger];
 

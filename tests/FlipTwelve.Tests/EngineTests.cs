@@ -233,6 +233,28 @@ public class EngineTests
     }
 
     [Fact]
+    public void The_final_round_trigger_leaving_ends_the_round_without_scoring_them()
+    {
+        var game = Started(new RandomShuffler(5), ids: ["a", "b", "c"]);
+        foreach (var id in new[] { "a", "b", "c" })
+            RevealStart(game, id, 0, 1);
+        string? trigger = null;
+        while (trigger is null)
+        {
+            var id = game.CurrentPlayerId!;
+            game.DrawFromPile(id);
+            var slot = game.ViewFor(id).Players.Single(p => p.Id == id).Grid.ToList().FindIndex(s => s.State == SlotState.FaceDown);
+            trigger = game.DiscardDrawnAndReveal(id, slot).Events.OfType<FinalTurnTriggered>().SingleOrDefault()?.PlayerId;
+        }
+
+        var ended = game.AbandonPlayer(trigger).Events.OfType<RoundEnded>().Single();
+
+        Assert.Equal((trigger, null), (ended.FinalTurnTriggeredBy, ended.PenalizedPlayerId));
+        Assert.Equal(2, ended.Scores.Count(score => score.PlayerId != trigger));
+        Assert.Equal(GamePhase.RoundEnded, game.Phase);
+    }
+
+    [Fact]
     public void An_empty_draw_pile_is_refilled_from_the_discards_below_the_top()
     {
         var game = Started(new RandomShuffler(7));
