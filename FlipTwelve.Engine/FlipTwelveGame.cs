@@ -357,7 +357,7 @@ public sealed class FlipTwelveGame
         }
 
         // Cleared slots hold no card; only occupied slots are returned to the discard pile.
-        for (var i = 0; i < Grid.CardCount; i++)
+        for (var i = 0; i < Grid.Size; i++)
         {
             if (player.Slots[i].Card is { } card)
                 _discardPile.Add(card);
@@ -491,7 +491,7 @@ public sealed class FlipTwelveGame
         // Alle verdeckten Rasterfelder werden für die Abrechnung offengelegt.
         foreach (var player in activePlayers)
         {
-            for (var i = 0; i < Grid.CardCount; i++)
+            for (var i = 0; i < Grid.Size; i++)
             {
                 if (!player.Slots[i].IsFaceDown)
                     continue;
@@ -608,7 +608,7 @@ public sealed class FlipTwelveGame
     {
         var events = new List<GameEvent>();
 
-        for (var columnIndex = 0; columnIndex < Grid.ColumnCount; columnIndex++)
+        for (var columnIndex = 0; columnIndex < Grid.Columns; columnIndex++)
         {
             var columnIndices = Grid.ColumnIndices(columnIndex);
             var columnSlots = columnIndices.Select(index => player.Slots[index]).ToArray();
@@ -676,8 +676,8 @@ public sealed class FlipTwelveGame
         {
             // Each player's twelve cards come from consecutive ranges of the shuffled deck, in
             // seat order.
-            player.Deal(deck.GetRange(cursor, Grid.CardCount));
-            cursor += Grid.CardCount;
+            player.Deal(deck.GetRange(cursor, Grid.Size));
+            cursor += Grid.Size;
         }
 
         _discardPile.Clear();
@@ -688,13 +688,13 @@ public sealed class FlipTwelveGame
 
         // Oberste Karte des Nachziehstapels ist seine letzte Karte.
         _drawPile.Clear();
+        // The deck is built bottom-to-top here so that TakeFromDrawPile, which removes the last
+        // element, deals deck[cursor] first; reversing the loop would change which cards are drawn
+        // for a given shuffle.
         for (var i = deck.Count - 1; i >= cursor; i--)
             _drawPile.Add(deck[i]);
 
         _cardInHand = null;
-        // The deck is built bottom-to-top here so that TakeFromDrawPile, which removes the last
-        // element, deals deck[cursor] first; reversing the loop would change which cards are drawn
-        // for a given shuffle.
         _handCameFromDiscardPile = false;
         RoundNumber++;
         Phase = GamePhase.InitialReveal;
@@ -702,7 +702,7 @@ public sealed class FlipTwelveGame
         return
         [
             new RoundStarted(RoundNumber),
-            new CardsDealt(Grid.CardCount, _drawPile.Count, _discardPile[^1].Value),
+            new CardsDealt(Grid.Size, _drawPile.Count, _discardPile[^1].Value),
         ];
     }
 

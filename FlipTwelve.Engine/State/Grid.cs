@@ -9,8 +9,6 @@ public static class Grid
     public const int Size = 12;
     public const int Columns = 4;
     public const int Rows = 3;
-    public const int CardCount = Size;
-    public const int ColumnCount = Columns;
 
     /// <summary>
     /// The pattern rejects negative indices and also 12, since the last valid index is Size - 1.
