@@ -1,6 +1,6 @@
 namespace FlipTwelve.Engine.State;
 
-using Linq = System.Linq;
+using FlipTwelve.Engine.Cards;
 
 /// <summary>
 /// Der Zustand eines Spielers am Tisch: Sein Raster, seinen Gesamtstand und Verbleib am Tisch.
@@ -31,20 +31,20 @@ internal sealed class PlayerState
     public int LastRoundPoints { get; set; }
 
     /// <summary>Kein Feld ist mehr verdeckt.</summary>
-    public bool HasRevealedAll => Linq.Enumerable.All(Slots, slot => !slot.IsFaceDown);
+    public bool HasRevealedAll => Slots.All(slot => !slot.IsFaceDown);
 
     /// <summary>
     /// Summe der aufgedeckten Felder.
     /// Verdeckte Felder zaehlen hier nicht mit - im Gegensatz zu <see cref="TotalPoints"/>.
     /// </summary>
     public int RevealedPoints =>
-        Linq.Enumerable.Sum(Linq.Enumerable.Where(Slots, slot => slot.IsFaceUp), slot => slot.Points);
+        Slots.Where(slot => slot.IsFaceUp).Sum(slot => slot.Points);
 
     /// <summary>Summe aller Felder einschliesslich verdeckter.</summary>
-    public int TotalPoints => Linq.Enumerable.Sum(Slots, slot => slot.Points);
+    public int TotalPoints => Slots.Sum(slot => slot.Points);
 
     /// <summary>Legt die Karten als 12 verdeckte Felder aus.</summary>
-    public void Deal(IReadOnlyList<Engine.Cards.Card> cards)
+    public void Deal(IReadOnlyList<Card> cards)
     {
         // Reads exactly the first Grid.Size cards and ignores any extra. With fewer cards the list
         // index fails partway, and the earlier slots stay dealt.
