@@ -9,7 +9,7 @@ namespace FlipTwelve.Engine.Views;
 public sealed record GameView(
     string GameId,
     GamePhase Phase,
-    string CurrentPlayerId,
+    string? CurrentPlayerId,
     int RoundNumber,
     int DrawPileCount,
     int DiscardPileCount,
