@@ -116,12 +116,12 @@ public static class CardBack
                    $"L {CardGeometry.N(faceRight - BannerNotch)} {CardGeometry.N(middle)} " +
                    $"L {CardGeometry.N(faceRight)} {CardGeometry.N(bottom)} " +
                    $"L {CardGeometry.N(bannerLeft)} {CardGeometry.N(bottom)} " +
-                   $"L {CardGeometry.N(25)} {CardGeometry.N(middle)} Z";
+                   $"L {CardGeometry.N(bannerLeft + BannerNotch)} {CardGeometry.N(middle)} Z";
         // Ink fill with a paper stroke, so the banner reads as a dark band.
         Svg.Path(svg, path, CardPalette.BackInk, CardPalette.BackPaper, 2.4, "banner");
         // x 100 is Width / 2. The central baseline puts the text at the banner's middle.
         svg.AppendLine(
-            $"  <text x=\"{CardGeometry.N(100)}\" y=\"{CardGeometry.N(middle)}\" " +
+            $"  <text x=\"{CardGeometry.N(CardGeometry.Width / 2)}\" y=\"{CardGeometry.N(middle)}\" " +
             $"font-family=\"Arial Black, Arial, Helvetica, sans-serif\" font-size=\"30\" font-weight=\"900\" " +
             $"letter-spacing=\"1\" text-anchor=\"middle\" dominant-baseline=\"central\" " +
             $"fill=\"{CardPalette.BackPaper}\">FLIP12</text>");

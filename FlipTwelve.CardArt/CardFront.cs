@@ -54,7 +54,7 @@ public static class CardFront
         var random = new Random(Seed: 9000 + value);
         // 4 columns × 50 = 200 = Width and 6 rows × 52 = 312 = Height, so the cells tile the whole
         // card.
-        const double columnWidth = OvalRadiusX;
+        const double columnWidth = CardGeometry.Width / 4;
         const double rowHeight = 52;
         for (var row = 0; row < 6; row++)
         {
@@ -97,7 +97,7 @@ public static class CardFront
         Svg.OutlinedText(svg, CardGeometry.Width / 2, NumberCenterY, text, NumberSize,
             CardPalette.Ink, CardPalette.Paper, 9);
         // y 222 equals NumberCenterY + BarGap (148 + 74). x is (200 - 96) / 2 = 52.
-        AppendBar(svg, (CardGeometry.Width - BarWidth) / 2, 222, BarWidth, BarHeight);
+        AppendBar(svg, (CardGeometry.Width - BarWidth) / 2, NumberCenterY + BarGap, BarWidth, BarHeight);
     }
 
     static void AppendCornerOval(StringBuilder svg, string text, double cx, double cy, bool rotated)
