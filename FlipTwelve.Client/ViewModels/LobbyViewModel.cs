@@ -23,7 +23,7 @@ public sealed partial class LobbyViewModel : ObservableObject
     private bool _isAddressPanelOpen;
 
     [ObservableProperty]
-    private string _addressMessage;
+    private string? _addressMessage;
 
     [ObservableProperty]
     private bool _canForgetSession;
@@ -81,7 +81,7 @@ public sealed partial class LobbyViewModel : ObservableObject
     public bool CanStart => IsHost && Players.Count >= MinimumPlayers;
 
     /// <summary>Raised once the server has moved the lobby into the game.</summary>
-    public event Action GameStarted;
+    public event Action? GameStarted;
 
     [RelayCommand]
     private async Task CreateGameAsync()
@@ -306,8 +306,8 @@ public sealed partial class LobbyViewModel : ObservableObject
     }
 
     private void UpdatePlayers(
-        System.Collections.Generic.IReadOnlyList<Engine.Views.PlayerView> players,
-        System.Collections.Generic.IReadOnlyList<Contracts.PlayerPresence> presence)
+        IReadOnlyList<Engine.Views.PlayerView> players,
+        IReadOnlyList<Contracts.PlayerPresence> presence)
     {
         // Rows the server no longer lists go first, so insert positions below refer only to
         // remaining rows.
@@ -337,7 +337,7 @@ public sealed partial class LobbyViewModel : ObservableObject
         }
 
         // Only the local player's own row decides IsHost.
-        IsHost = Players.Any(player => player is not null && player.IsMe && player.IsHost);
+        IsHost = Players.Any(player => player.IsMe && player.IsHost);
         OnPropertyChanged(nameof(CanStart));
     }
 }
