@@ -82,7 +82,7 @@ public sealed class HeadlessHost
                 text.Append(indent).AppendLine(label.Text);
                 break;
             case Entry entry:
-                text.Append(indent).AppendLine($"[{Target(value => entry.Text = value)}] Eingabe ({entry.Placeholder}): {entry.Text}");
+                text.Append(indent).AppendLine($"[{Target(value => entry.Text = value ?? entry.Text)}] Eingabe ({entry.Placeholder}): {entry.Text}");
                 break;
             case Button button:
                 text.Append(indent).AppendLine($"[{Target(_ => Run(button.IsEnabled ? button.Command : null, button.CommandParameter))}] <{button.Text}>"
